@@ -1,0 +1,7 @@
+/// <summary>
+/// What a NativeHandle is for.
+/// </summary>
+public enum Command
+{
+    OPEN
+}
