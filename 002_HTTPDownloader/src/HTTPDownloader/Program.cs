@@ -18,6 +18,7 @@ namespace HTTPDownloader
         static int UpdateDownUrlCount = 0;      //发送更新下载URL的次数
         static DateTime _StartTime = DateTime.MinValue;
         static DateTime _LastNoticeTime = DateTime.MinValue;
+        static H2DownloadProgressChangedEventArgs _LastProgress = null;     //最新的下载进度，由同步线程发给父进程
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -295,6 +296,14 @@ namespace HTTPDownloader
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void lsWdsc_DownloadProgressChanged(object sender, H2DownloadProgressChangedEventArgs e)
         {
+            _LastProgress = e;
+            DateTime now = DateTime.Now;
+            if (e.ProgressPercentage >= 100 || (now - _LastNoticeTime).TotalSeconds >= 1)
+            {
+                _LastNoticeTime = now;
+                double seconds = (now - _StartTime).TotalSeconds;
+                PrintMsgHelper.WriteLine(string.Format("{0}% {1}/{2} {3:0.0} KB/s", e.ProgressPercentage, e.BytesReceived, e.TotalBytesToReceive, seconds > 0 ? e.BytesReceived / 1024.0 / seconds : 0));
+            }
         }
         #endregion
 
@@ -302,6 +311,11 @@ namespace HTTPDownloader
         [MethodImpl(MethodImplOptions.NoInlining)]
         static string ProcessPipeDispatcher(ProcessPipeMessageArgs msgAgrs)
         {
+            if (msgAgrs.CmdName == "UpdateDownUrl")
+            {
+                RunSettingsEntity.Url = msgAgrs.Data;
+                DownUrlUpdateStatus = 0;
+            }
             return null;
         }
         #endregion
@@ -319,7 +333,20 @@ namespace HTTPDownloader
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void BackgroundSyncPipeProgress()
         {
-
+            H2DownloadProgressChangedEventArgs sent = null;
+            while (true)
+            {
+                H2DownloadProgressChangedEventArgs progress = _LastProgress;
+                if (progress != null && progress != sent)
+                {
+                    ProcessPipeMessageArgs msg = new ProcessPipeMessageArgs(string.Format("{0},{1},{2}", progress.ProgressPercentage, progress.BytesReceived, progress.TotalBytesToReceive), false);
+                    msg.CmdName = "SyncDownProgress";
+                    string RstInfo = null;
+                    ProcessPipeMessageHelper.SendPipeMessage(RunSettingsEntity.ParentProcessId, msg, out RstInfo);
+                    sent = progress;
+                }
+                Thread.Sleep(500);
+            }
         }
         #endregion
 
@@ -329,6 +356,7 @@ namespace HTTPDownloader
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void WriteLine(string value)
         {
+            Console.WriteLine(value);
         }
     }
     /// <summary>
