@@ -68,7 +68,7 @@ internal sealed class ChromiumContextMenuHandler : IContextMenuHandler
 
     /// <summary>
     /// Returning true stops Chromium from showing its own popup; the callback is then continued
-    /// when the WPF menu is clicked or closed.
+    /// with the clicked command, or cancelled when the WPF menu closes without a click.
     /// </summary>
     public bool RunContextMenu(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, IMenuModel model, IRunContextMenuCallback callback)
     {
@@ -82,10 +82,13 @@ internal sealed class ChromiumContextMenuHandler : IContextMenuHandler
             var contextMenu = new ContextMenu { ItemsSource = menuStripItems, IsOpen = true };
 
             //We're done, so continue default execution
+            var clicked = false;
             var hookhandler = new RoutedEventHandler((sender, e) =>
             {
+                clicked = true;
                 contextMenu.IsOpen = false;
-                callback.Continue(0, CefEventFlags.None);
+                var item = (Tuple<string, CefMenuCommand, bool>)((MenuItem)e.OriginalSource).DataContext;
+                callback.Continue(item.Item2, CefEventFlags.None);
             });
 
             //We're done, so continue default execution
@@ -95,7 +98,10 @@ internal sealed class ChromiumContextMenuHandler : IContextMenuHandler
             contextMenu.Closed += (sender, e) =>
             {
                 contextMenu.RemoveHandler(MenuItem.ClickEvent, hookhandler);
-                callback.Continue(0, CefEventFlags.None);
+                if (!clicked)
+                {
+                    callback.Cancel();
+                }
             };
         });
 

@@ -35,6 +35,7 @@ namespace CefSharp
     public interface IRunContextMenuCallback
     {
         void Continue(CefMenuCommand commandId, CefEventFlags eventFlags);
+        void Cancel();
     }
 
     public interface IMenuModel
