@@ -22,9 +22,10 @@ internal sealed class WpfInteropHelper
 
     internal static BitmapSource ToBitmapSource(System.Drawing.Bitmap source)
     {
+        IntPtr ptr = IntPtr.Zero;
         try
         {
-            IntPtr ptr = source.GetHbitmap(); //obtain the Hbitmap
+            ptr = source.GetHbitmap(); //obtain the Hbitmap
             BitmapSource bs = Imaging.CreateBitmapSourceFromHBitmap(
                  ptr,
                  IntPtr.Zero,
@@ -37,6 +38,7 @@ internal sealed class WpfInteropHelper
         }
         catch
         {
+            DeleteObject(ptr);
             return null;
         }
     }
