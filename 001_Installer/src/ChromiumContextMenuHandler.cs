@@ -83,7 +83,7 @@ internal sealed class ChromiumContextMenuHandler : IContextMenuHandler
 
             //We're done, so continue default execution
             var clicked = false;
-            var hookhandler = new RoutedEventHandler((sender, e) =>
+            var clickHandler = new RoutedEventHandler((sender, e) =>
             {
                 clicked = true;
                 contextMenu.IsOpen = false;
@@ -92,12 +92,12 @@ internal sealed class ChromiumContextMenuHandler : IContextMenuHandler
             });
 
             //We're done, so continue default execution
-            contextMenu.AddHandler(MenuItem.ClickEvent, hookhandler);
+            contextMenu.AddHandler(MenuItem.ClickEvent, clickHandler);
 
             //Set close callback (otherwise, menu hangs while loading)
             contextMenu.Closed += (sender, e) =>
             {
-                contextMenu.RemoveHandler(MenuItem.ClickEvent, hookhandler);
+                contextMenu.RemoveHandler(MenuItem.ClickEvent, clickHandler);
                 if (!clicked)
                 {
                     callback.Cancel();

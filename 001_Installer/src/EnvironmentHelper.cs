@@ -19,7 +19,7 @@ internal static class EnvironmentHelper
     /// </summary>
     internal static string GenerateRandomString(int length)
     {
-        string io = null;
+        string result = null;
 
         try
         {
@@ -40,11 +40,11 @@ internal static class EnvironmentHelper
             for (int i = 0; i < length; i++)
                 builder.Append(charArray[random.Next(0, charArray.Count)]);
 
-            io = builder.ToString();
+            result = builder.ToString();
         }
         catch { }
 
-        return io;
+        return result;
     }
 
     /// <summary>

@@ -5,16 +5,16 @@ public sealed class NativeHandle
     public IntPtr Handle;
     public Command Kind;
 
-    public NativeHandle(int intPtr)
+    public NativeHandle(int handle)
     {
-        this.Handle = new IntPtr(intPtr);
+        this.Handle = new IntPtr(handle);
         this.Kind = Command.OPEN;
     }
 
-    public NativeHandle(int intPtr, Command wParam)
+    public NativeHandle(int handle, Command kind)
     {
-        this.Handle = new IntPtr(intPtr);
-        this.Kind = wParam;
+        this.Handle = new IntPtr(handle);
+        this.Kind = kind;
     }
 
     /// <summary>

@@ -8,10 +8,10 @@ using System.Runtime.CompilerServices;
 /// </summary>
 static class RuntimeState
 {
-    private static string _currentDirectory;
-    private static Random _randomGenerator;
-    private static DateTime _randomDate;
-    private static bool _debugLog;
+    private static string _dataDirectory;
+    private static Random _randomSource;
+    private static DateTime _startTime;
+    private static bool _ready;
 
     static RuntimeState()
     {
@@ -30,11 +30,11 @@ static class RuntimeState
 
         try
         {
-            var tempCurrentDir = BuildDataDirectory();
+            var dataDirectory = BuildDataDirectory();
             // The directory is filled in only when it is still unset, then resolved to an absolute
             // path.
             if (string.IsNullOrEmpty(GetDataDirectory()))
-                SetDataDirectory(tempCurrentDir);
+                SetDataDirectory(dataDirectory);
 
             SetDataDirectory(new DirectoryInfo(GetDataDirectory()).FullName);
         }
@@ -43,12 +43,12 @@ static class RuntimeState
 
     internal static string GetDataDirectory()
     {
-        return _currentDirectory;
+        return _dataDirectory;
     }
 
     internal static void SetDataDirectory(string value)
     {
-        _currentDirectory = value;
+        _dataDirectory = value;
     }
 
     internal static string BuildDataDirectory()
@@ -58,34 +58,34 @@ static class RuntimeState
 
     internal static Random GetRandomSource()
     {
-        return _randomGenerator;
+        return _randomSource;
     }
 
     private static void SetRandomSource(Random value)
     {
-        _randomGenerator = value;
+        _randomSource = value;
     }
 
     internal static DateTime GetStartTime()
     {
-        return _randomDate;
+        return _startTime;
     }
 
     private static void SetStartTime(DateTime value)
     {
-        _randomDate = value;
+        _startTime = value;
     }
 
     /// <summary>
     /// Stays false until SetReady(true) is called.
     /// </summary>
-    internal static bool IsInitialized()
+    internal static bool IsReady()
     {
-        return _debugLog;
+        return _ready;
     }
 
     internal static void SetReady(bool value)
     {
-        _debugLog = value;
+        _ready = value;
     }
 }

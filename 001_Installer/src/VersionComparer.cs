@@ -38,9 +38,9 @@ internal static class VersionComparer
 
                 for (var j = 0; j < versionArray2.Length; j++)
                 {
-                    var v1 = 0;
-                    int.TryParse(versionArray2[j], out v1);
-                    arr2[j] = v1;
+                    var v2 = 0;
+                    int.TryParse(versionArray2[j], out v2);
+                    arr2[j] = v2;
                 }
 
                 result = 0;

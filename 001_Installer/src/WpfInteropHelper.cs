@@ -9,12 +9,12 @@ internal sealed class WpfInteropHelper
     {
     }
 
-    internal static void SetDynamicResource(DependencyObject o, DependencyProperty p, object r)
+    internal static void SetDynamicResource(DependencyObject target, DependencyProperty property, object resourceKey)
     {
         // Without a service provider this yields a resource reference, so the value tracks later
-        // changes to key r.
-        object val = new DynamicResourceExtension(r).ProvideValue(null);
-        o.SetValue(p, val);
+        // changes to key resourceKey.
+        object val = new DynamicResourceExtension(resourceKey).ProvideValue(null);
+        target.SetValue(property, val);
     }
 
     [System.Runtime.InteropServices.DllImport("gdi32", EntryPoint = "DeleteObject")]
