@@ -309,11 +309,11 @@ namespace HTTPDownloader
 
         #region 管道消息处理及转发函数
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static string ProcessPipeDispatcher(ProcessPipeMessageArgs msgAgrs)
+        static string ProcessPipeDispatcher(ProcessPipeMessageArgs msgArgs)
         {
-            if (msgAgrs.CmdName == "UpdateDownUrl")
+            if (msgArgs.CmdName == "UpdateDownUrl")
             {
-                RunSettingsEntity.Url = msgAgrs.Data;
+                RunSettingsEntity.Url = msgArgs.Data;
                 DownUrlUpdateStatus = 0;
             }
             return null;
